@@ -207,8 +207,9 @@ public class FrontEnd_IndexPortfolio : System.Web.UI.Page, System.Web.SessionSta
                     nChar = "D";
                 }
 
+                colSeq = Operation == "0" ? colSeqOperation0 : Operation == "4" ? colSeqOperation4 : Operation == "5" ? colSeqOperation5 : colSeq;
                 string[] arrSplitColSeq = colSeq.Trim().Split('|');
-                if (arrSplitColSeq.Length > 1)
+                if (arrSplitColSeq.Length > 0)
                 {
                     for (int index = 0; index < arrSplitColSeq.Length; index++)
                     {
@@ -281,7 +282,7 @@ public class FrontEnd_IndexPortfolio : System.Web.UI.Page, System.Web.SessionSta
                         }
                     }
 
-                    strRes = FT.FECommonMethod.ProcessDataTable(dtNew, Convert.ToString(colsep), Convert.ToString(rowsep));
+                    strRes = ProcessDataTable(dtNew, Convert.ToString(colsep), Convert.ToString(rowsep));
                     Page.Response.Write(strRes);
                     return true;
                 }
