@@ -6,7 +6,7 @@ dotnet build -nologo -v q
 service mariadb start
 mysql < db/schema.sql
 mkdir -p logs
-pgrep -f fastcgi-mono-server4 > /dev/null || nohup fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 > logs/mono.log 2>&1 &
+pgrep -f "/applications=/:$PWD/src" > /dev/null || nohup fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 > logs/mono.log 2>&1 &
 pgrep -f "nginx -p $PWD" > /dev/null || nginx -p "$PWD" -c "$PWD/nginx.conf"
 for i in $(seq 60); do
     curl -sf -o /dev/null "http://127.0.0.1:8080/indexportfolio.aspx?Operation=4" && break
