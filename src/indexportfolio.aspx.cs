@@ -295,6 +295,7 @@ public class FrontEnd_IndexPortfolio : System.Web.UI.Page, System.Web.SessionSta
             catch (Exception ex)
             {
                 FT.LogWriter.WriteLog("IndexPortfolio.aspx", "Page_Load", ex.ToString(), "FE");
+                return false;
             }
         }
 
