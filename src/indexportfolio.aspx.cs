@@ -195,11 +195,11 @@ public class FrontEnd_IndexPortfolio : System.Web.UI.Page, System.Web.SessionSta
 
                 if (nvQS["colsep"] != null)
                 {
-                    colsep = nvQS["colsep"].Trim();
+                    colsep = nvQS["colsep"];
                 }
                 if (nvQS["rowsep"] != null)
                 {
-                    rowsep = nvQS["rowsep"].Trim();
+                    rowsep = nvQS["rowsep"];
                 }
                 
                 if (Operation == "2" || Operation == "3")

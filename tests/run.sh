@@ -34,7 +34,7 @@ check "base64 with type=1" "$(get type=1 enct=$(printf 'Operation=5&ProfileName=
 key=$(sed -n 's/.*"WAVE_API_KEY" value="\([^"]*\)".*/\1/p' src/web.config)
 enct=$(printf 'Operation=5&ProfileName=P1' | openssl enc -des-ede -nosalt -base64 -A -K "$(printf '%s' "$key" | md5sum | cut -c1-32)")
 check "TripleDES with type=2" "$(get type=2 enct=$enct)" "P1|400|A|"
-check "colsep and rowsep" "$(get Operation=5 colsep=, rowsep=';')" "P1,400,A,;P2,300,D,"
+check "colsep and rowsep" "$(get Operation=5 colsep=, rowsep=$'\n')" $'P1,400,A,\nP2,300,D,'
 
 get Operation=5 ProfileName=P1 DBPWD=secret-pwd > /dev/null
 check "password masked in log" "$(tail -1 $log | grep -o 'DBPWD=[^&]*')" "DBPWD=****"
