@@ -24,10 +24,10 @@ public class FrontEnd_IndexPortfolio : System.Web.UI.Page, System.Web.SessionSta
 {
     private int nLoginStatusCode = -1;
     private static string strProduct = string.Empty;
-    new private string DBIP = "";
-    new private string DBName = "";
-    new private string DBUID = "";
-    new private string DBPWD = "";
+    private string DBIP = "";
+    private string DBName = "";
+    private string DBUID = "";
+    private string DBPWD = "";
 
     private string MarketSegment = "";
     private string Token = "";
@@ -58,7 +58,7 @@ public class FrontEnd_IndexPortfolio : System.Web.UI.Page, System.Web.SessionSta
     NameValueCollection nvQS = new NameValueCollection();
 
     #region Member properties
-    new protected System.Web.Profile.DefaultProfile Profile
+    protected System.Web.Profile.DefaultProfile Profile
     {
         get
         {
@@ -69,7 +69,7 @@ public class FrontEnd_IndexPortfolio : System.Web.UI.Page, System.Web.SessionSta
     /// <summary>
     /// provides a strongly-typed reference to the current application class for the application that defines this page.
     /// </summary>
-    new protected ASP.global_asax ApplicationInstance
+    protected ASP.global_asax ApplicationInstance
     {
         get
         {
