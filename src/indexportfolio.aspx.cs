@@ -91,12 +91,12 @@ public class FrontEnd_IndexPortfolio : System.Web.UI.Page, System.Web.SessionSta
         {
             try
             {
-                string type = Convert.ToString(Request.QueryString["type"]);
+                string type = Request.QueryString["type"];
                 if (type == "1" || type == "2")
                 {
                     if (Request.QueryString["enct"] != null)
                     {
-                        string str = Convert.ToString(Request.QueryString["enct"]);
+                        string str = Request.QueryString["enct"];
                         if (type == "1")
                         {
                             string cipher = string.Empty;
@@ -213,13 +213,11 @@ public class FrontEnd_IndexPortfolio : System.Web.UI.Page, System.Web.SessionSta
                 {
                     for (int index = 0; index < arrSplitColSeq.Length; index++)
                     {
-                        dtNew.Columns.Add(arrSplitColSeq[index].Trim().ToString());
+                        dtNew.Columns.Add(arrSplitColSeq[index].Trim());
                     }
                 }
 
-                string strConnectionString = string.Empty;
-                
-                strConnectionString = FT.GenericBL.GenericConfigManager.ODIN_CONN_STRING;
+                string strConnectionString = FT.GenericBL.GenericConfigManager.ODIN_CONN_STRING;
 
                 Database dbDB = DatabaseFactory.CreateDatabase(strConnectionString, true);
                 if (Operation == "0" && ProfileName == "")
@@ -278,11 +276,11 @@ public class FrontEnd_IndexPortfolio : System.Web.UI.Page, System.Web.SessionSta
                         dtNew.Rows.Add(dr2);
                         for (int index = 0; index < arrSplitColSeq.Length; index++)
                         {
-                            dtNew.Rows[i][arrSplitColSeq[index].Trim().ToString()] = dsRes.Tables[0].Rows[i][arrSplitColSeq[index].Trim().ToString()];
+                            dtNew.Rows[i][arrSplitColSeq[index].Trim()] = dsRes.Tables[0].Rows[i][arrSplitColSeq[index].Trim()];
                         }
                     }
 
-                    strRes = ProcessDataTable(dtNew, Convert.ToString(colsep), Convert.ToString(rowsep));
+                    strRes = ProcessDataTable(dtNew, colsep, rowsep);
                     Page.Response.Write(strRes);
                     return true;
                 }
@@ -333,7 +331,7 @@ public class FrontEnd_IndexPortfolio : System.Web.UI.Page, System.Web.SessionSta
                     sb.Append(dt.Rows[iRowCount][i].ToString()).Append(colsep);
                 }
             }
-            result = sb.ToString(0, sb.Length);
+            result = sb.ToString();
         }
         catch (Exception)
         {
