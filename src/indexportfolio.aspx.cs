@@ -99,7 +99,7 @@ public class FrontEnd_IndexPortfolio : System.Web.UI.Page, System.Web.SessionSta
                         string str = Request.QueryString["enct"];
                         if (type == "1")
                         {
-                            string cipher = string.Empty;
+                            string decoded = string.Empty;
                             byte[] b = null;
                             
                             try
@@ -110,11 +110,11 @@ public class FrontEnd_IndexPortfolio : System.Web.UI.Page, System.Web.SessionSta
                             { }
                             if (b != null)
                             {
-                                cipher = System.Text.Encoding.ASCII.GetString(b);
+                                decoded = System.Text.Encoding.ASCII.GetString(b);
                             }
 
-                            FT.GenericBL.ErrorLog.WriteLog("IndexPortfolio.aspx", "3.IndexPortfolioParameter", MaskPassword(HttpUtility.ParseQueryString(cipher)));
-                            nvQS = HttpUtility.ParseQueryString(cipher);
+                            FT.GenericBL.ErrorLog.WriteLog("IndexPortfolio.aspx", "3.IndexPortfolioParameter", MaskPassword(HttpUtility.ParseQueryString(decoded)));
+                            nvQS = HttpUtility.ParseQueryString(decoded);
                         }
                         else if(type == "2")
                         {
@@ -272,8 +272,8 @@ public class FrontEnd_IndexPortfolio : System.Web.UI.Page, System.Web.SessionSta
                 {
                     for (int i = 0; i < dsRes.Tables[0].Rows.Count; i++)
                     {
-                        DataRow dr2 = dtNew.NewRow();
-                        dtNew.Rows.Add(dr2);
+                        DataRow dr = dtNew.NewRow();
+                        dtNew.Rows.Add(dr);
                         for (int index = 0; index < arrSplitColSeq.Length; index++)
                         {
                             dtNew.Rows[i][arrSplitColSeq[index].Trim()] = dsRes.Tables[0].Rows[i][arrSplitColSeq[index].Trim()];
